@@ -1,0 +1,39 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+
+namespace WelnoDor
+{
+    public class ActualVersionCheck
+    {
+        private static readonly HttpClient client = new HttpClient();
+        private const string serverName = "updates.example/app-versions.html";
+
+        public static async Task<string> Get(string app)
+        {
+            try
+            {
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls |
+                SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                dynamic response = JsonConvert.DeserializeObject(
+                    await client.GetStringAsync(@"https://" + serverName));
+                return Convert.ToString(response[app].ToString());
+            }
+            catch (Exception)
+            {
+                try
+                {
+                    dynamic response = JsonConvert.DeserializeObject(
+                        await client.GetStringAsync(@"http://" + serverName));
+                    return Convert.ToString(response[app].ToString());
+                }
+                catch (Exception)
+                {
+                    return "";
+                }
+            }
+        }
+    }
+}
