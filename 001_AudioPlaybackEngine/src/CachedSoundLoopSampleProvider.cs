@@ -76,12 +76,9 @@ namespace AudioPlaybackEngine
                         }
                         else
                         {
-                            // The rest is at least one whole sound, so one full copy is added and
-                            // counted as a second rep.
-                            Array.Copy(cachedSound.AudioData, Position, buffer, offset + availableSamples, cachedSound.AudioData.Length);
-                            Position = 0;
-                            RepsPlayed++;
-                            return (int)availableSamples + cachedSound.AudioData.Length;
+                            // The rest is at least one whole sound, so the rest of the request is
+                            // read again from the start, counting each rep it completes.
+                            return (int)availableSamples + Read(buffer, offset + (int)availableSamples, count - (int)availableSamples);
                         }
                     }
                 }

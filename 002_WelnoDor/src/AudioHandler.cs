@@ -6,7 +6,6 @@ using System.Windows;
 using AudioPlaybackEngine;
 using NAudio.CoreAudioApi;
 using NAudio.Wave.SampleProviders;
-using SyvaNor_SM_PluginLib;
 
 namespace WelnoDor
 {
