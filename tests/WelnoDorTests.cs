@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
 using NAudio.Wave;
@@ -13,10 +15,20 @@ namespace Tests
     public class WelnoDorTests
     {
         [Fact]
-        public async Task ActualVersionCheckGetsTheVersionOfTheApp()
+        public async Task ActualVersionCheckGetsTheVersionOfTheAppOverHttpsOnly()
         {
-            // A proxy on this machine answers every plain request with the versions and refuses
-            // tunnels, so neither the https nor the http address in the code is reached.
+            // A proxy on this machine answers every request with the versions: plain ones as they
+            // come, and tunnels over TLS with a test certificate that the test trusts, until secure
+            // is off and it refuses them. The address in the code is never reached.
+            var certificate = new X509Certificate2(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates.example.pfx"), "");
+            // Mono's TLS trusts the certificates in .mono/new-certs/Trust of the config folder, each
+            // named by OpenSSL's subject hash.
+            string config = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(Path.Combine(config, ".mono/new-certs/Trust"));
+            File.WriteAllText(Path.Combine(config, ".mono/new-certs/Trust/1716fa3f.0"), "-----BEGIN CERTIFICATE-----\n"
+                + Convert.ToBase64String(certificate.RawData, Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            bool secure = true;
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             string proxy = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -28,17 +40,24 @@ namespace Tests
                 while (true)
                 {
                     using (var client = await listener.AcceptTcpClientAsync())
-                    using (var stream = client.GetStream())
                     {
-                        var reader = new StreamReader(stream, Encoding.ASCII);
-                        string request = reader.ReadLine();
-                        while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                        Stream stream = client.GetStream();
+                        string request = ReadHead(stream);
+                        if (request.StartsWith("CONNECT") && !secure)
+                        {
+                            await Reply(stream, "HTTP/1.1 502 Bad Gateway\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                            continue;
+                        }
+                        if (request.StartsWith("CONNECT"))
+                        {
+                            await Reply(stream, "HTTP/1.1 200 Connection established\r\n\r\n");
+                            var tls = new SslStream(stream);
+                            await tls.AuthenticateAsServerAsync(certificate);
+                            ReadHead(stream = tls);
+                        }
                         string body = "{\"WelnoDor\":\"2.3.4\"}";
-                        string reply = request.StartsWith("CONNECT")
-                            ? "HTTP/1.1 502 Bad Gateway\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"
-                            : "HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body;
-                        var bytes = Encoding.ASCII.GetBytes(reply);
-                        await stream.WriteAsync(bytes, 0, bytes.Length);
+                        await Reply(stream, "HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body);
+                        stream.Close();
                     }
                 }
             });
@@ -46,11 +65,31 @@ namespace Tests
             {
                 Assert.Equal("2.3.4", await ActualVersionCheck.Get("WelnoDor"));
                 Assert.Equal("", await ActualVersionCheck.Get("OtherApp"));
+                // With only plain requests answered, no version is taken.
+                secure = false;
+                Assert.Equal("", await ActualVersionCheck.Get("WelnoDor"));
             }
             finally
             {
                 listener.Stop();
+                Directory.Delete(config, true);
             }
+        }
+
+        // Reads a request's head a byte at a time, so nothing after it is taken from the stream.
+        private static string ReadHead(Stream stream)
+        {
+            var head = new StringBuilder();
+            int next;
+            while (!head.ToString().EndsWith("\r\n\r\n") && (next = stream.ReadByte()) >= 0)
+                head.Append((char)next);
+            return head.ToString();
+        }
+
+        private static Task Reply(Stream stream, string reply)
+        {
+            var bytes = Encoding.ASCII.GetBytes(reply);
+            return stream.WriteAsync(bytes, 0, bytes.Length);
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace WelnoDor
                 try
                 {
                     dynamic response = JsonConvert.DeserializeObject(
-                        await client.GetStringAsync(@"http://" + serverName));
+                        await client.GetStringAsync(@"https://" + serverName));
                     return Convert.ToString(response[app].ToString());
                 }
                 catch (Exception)
