@@ -73,8 +73,17 @@ namespace WelnoDor
         public bool SaveToFile()
         {
             // FileMode.Create truncates an existing file, so the old contents are gone before the
-            // new document is written.
-            var stream = new FileStream(ConfigFile, FileMode.Create);
+            // new document is written. When the file can't be opened, stream stays null.
+            FileStream stream = null;
+            try
+            {
+                Directory.CreateDirectory(ConfigFolder);
+                stream = new FileStream(ConfigFile, FileMode.Create);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show($"Could not save settings to {ConfigFile}. Reason: {ex.Message}");
+            }
             // Element and attribute names must match the names ReadFromFile queries, or those
             // values fall back to their defaults on the next load. Selected_Max_Audio_Channels
             // stores its value in "Number", and License stores its value in "Key". All other
@@ -94,8 +103,8 @@ namespace WelnoDor
                     new XElement("Selected_Max_Audio_Channels", new XAttribute("Number", SelectedMaxAudioChannels)),
                     new XElement("Enable_Compressor", new XAttribute("Value", EnableCompressor.ToString())),
                     new XElement("Enable_Booster", new XAttribute("Value", EnableBooster.ToString())),
-                    new XElement("Compressor_Factor", new XAttribute("Value", CompressorFactor.ToString())),
-                    new XElement("Boost", new XAttribute("Value", Boost.ToString())),
+                    new XElement("Compressor_Factor", new XAttribute("Value", CompressorFactor.ToString(formatProvider))),
+                    new XElement("Boost", new XAttribute("Value", Boost.ToString(formatProvider))),
                     new XElement("Num", new XAttribute("Value", Num.ToString())),
                     new XElement("Start_Minimized", new XAttribute("Value", StartMinimized.ToString())),
                     new XElement("Hide_When_Minimized", new XAttribute("Value", HideWhenMinimized.ToString())),
@@ -141,14 +150,15 @@ namespace WelnoDor
         {
             if (File.Exists(ConfigFile))
             {
+                FileStream stream = null;
                 try
                 {
-                    var stream = new FileStream(ConfigFile, FileMode.Open);
+                    stream = new FileStream(ConfigFile, FileMode.Open);
                     if (stream != null)
                     {
                         // Load failures, such as malformed XML, are caught by the outer catch.
-                        // That catch shows a message and returns false. Properties set before the
-                        // failure keep their new values.
+                        // That catch closes the file, shows a message and returns false.
+                        // Properties set before the failure keep their new values.
                         XDocument xml = XDocument.Load(stream);
 
                         // The query is deferred, so Convert.ToBoolean runs inside Single(). A
@@ -249,17 +259,16 @@ namespace WelnoDor
                         }
                         catch (Exception) { }
 
-                        // Convert.ToSingle without a provider parses with the current culture. A
-                        // value written as "1.5" under one culture may read differently under a
-                        // culture that uses "," as the decimal separator.
-                        var _compressorFactor = from c in xml.Root.Descendants("Compressor_Factor") where c.Attribute("Value") != null let res = Convert.ToSingle(c.Attribute("Value").Value) select res;
+                        // Floats are written with "." and read through stringToDouble, so they load
+                        // the same under any culture, and a "," from an older file reads as ".".
+                        var _compressorFactor = from c in xml.Root.Descendants("Compressor_Factor") where c.Attribute("Value") != null let res = (float)stringToDouble(c.Attribute("Value").Value) select res;
                         try
                         {
                             CompressorFactor = _compressorFactor.Single();
                         }
                         catch (Exception) { }
 
-                        var _Boost = from c in xml.Root.Descendants("Boost") where c.Attribute("Value") != null let res = Convert.ToSingle(c.Attribute("Value").Value) select res;
+                        var _Boost = from c in xml.Root.Descendants("Boost") where c.Attribute("Value") != null let res = (float)stringToDouble(c.Attribute("Value").Value) select res;
                         try
                         {
                             Boost = _Boost.Single();
@@ -355,6 +364,7 @@ namespace WelnoDor
                 }
                 catch (Exception ex)
                 {
+                    stream?.Close();
                     MessageBox.Show($"Could not read settings from {ConfigFile}. Reason: {ex.Message}");
                     return false;
                 }

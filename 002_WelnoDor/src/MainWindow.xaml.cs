@@ -38,8 +38,7 @@ namespace WelnoDor
                 meters.Children.Add(new WindowsFormsHost { Child = painter, Height = 40 });
             }
 
-            // SaveToFile and MakeCouplesDic write into these folders.
-            Directory.CreateDirectory(AppSettings.ConfigFolder);
+            // MakeCouplesDic writes into these folders.
             foreach (string subfolder in Samples.SamplesSubfolders)
                 Directory.CreateDirectory(Samples.SamplesFolder + subfolder);
             settings = new AppSettings(AppSettings.ConfigFile);
