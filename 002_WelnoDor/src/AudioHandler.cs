@@ -122,20 +122,20 @@ namespace WelnoDor
         {
             List<AudioFX> listOfFx = new List<AudioFX>();
 
-            try
+            //Make list of AudioFX for each file
+            foreach (var item in filesToLoadList)
             {
-                //Make list of AudioFX for each file
-                foreach (var item in filesToLoadList)
-                {
-                    listOfFx.Add(new AudioFX() { Id=item.Id, FilePath = item.File});
-                }
+                listOfFx.Add(new AudioFX() { Id=item.Id, FilePath = item.File});
+            }
 
-                //Load all samples and copy them into their corresponding AudioFX instances.
-                foreach (var item in listOfFx)
+            //Load all samples and copy them into their corresponding AudioFX instances.
+            foreach (var item in listOfFx)
+            {
+                try
                 {
                     // Adding to the dictionary before Load means a sample whose Load throws stays
-                    // registered. A duplicate Id throws and stops loading the remaining samples,
-                    // since the catch wraps the whole loop.
+                    // registered. A duplicate Id throws and skips only that sample, since the
+                    // catch wraps each one.
                     fxDictionary.Add(item.Id, item);
                     item.Load();
                     // This relies on MakeCouplesDic having filled couplesDictionary first.
@@ -145,20 +145,22 @@ namespace WelnoDor
                         item.CoupledSample = couplesDictionary[item.Id];
                     }
                 }
-            }
-            catch (Exception e)
-            {
-                AddToLog_ADH("MakeFXs " + e.Message, true, colorCode: 1);
+                catch (Exception e)
+                {
+                    AddToLog_ADH("MakeFXs " + item.Id + ": " + e.Message, true, colorCode: 1);
+                }
             }
         }
 
         internal void MakeCouplesDic()
         {
             string couplesSource = Samples.SamplesFolder + @"\Couples.txt";
-            if (commonSettings.EnableCouples == true && !File.Exists(couplesSource))
+            // With couples disabled no sample gets a partner, and the file is neither copied nor
+            // read.
+            if (commonSettings.EnableCouples != true)
+                return;
+            if (!File.Exists(couplesSource))
             {
-                // The default file is copied only when couples are enabled. When they are disabled
-                // and the file is missing, ReadLines below throws FileNotFoundException.
                 File.Copy(@"Couples.txt", couplesSource, false);
             }
 
@@ -173,11 +175,10 @@ namespace WelnoDor
                     string secondOne = couple.Split('+')[1].Trim();
 
                     // Each pair is stored in both directions so either sample can find its
-                    // partner. A sample listed in two lines, or a pair repeated, makes Add throw
-                    // ArgumentException, which is not caught here.
-                    couplesDictionary.Add(firstOne, secondOne);
+                    // partner. A sample listed in two lines keeps the partner of the last one.
+                    couplesDictionary[firstOne] = secondOne;
                     AddToLog_ADH(firstOne + " sample is coupled with " + secondOne);
-                    couplesDictionary.Add(secondOne, firstOne);
+                    couplesDictionary[secondOne] = firstOne;
                 }
             }
         }

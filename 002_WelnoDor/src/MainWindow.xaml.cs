@@ -56,8 +56,7 @@ namespace WelnoDor
             CachedSoundLoopSampleProvider.AddToLog_CSL += AddToLog;
 
             audioHandler = new AudioHandler(settings);
-            if (settings.EnableCouples)
-                audioHandler.MakeCouplesDic();
+            audioHandler.MakeCouplesDic();
             // A customized sample for the channel count is taken before the base one.
             string channelsFolder = settings.SelectedMaxAudioChannels + "\\";
             foreach (Sample sample in samples)
