@@ -93,6 +93,10 @@ namespace WelnoDor
                 // Clearing the stored device id means the next start does not try the same device
                 // again.
                 userConfig.SelectedAudioDeviceId = "";
+                // The device is released and the failure goes on to AudioHandler, which keeps no
+                // half-built engine.
+                outputDevice?.Dispose();
+                throw;
             }            
         }
         //compatibility constructor for ASIO devices
@@ -302,9 +306,12 @@ namespace WelnoDor
 
         public void Dispose()
         {
-            // This stops playback only.
+            // This stops playback and releases the device.
             if (outputDevice != null)
+            {
                 outputDevice.Stop();
+                outputDevice.Dispose();
+            }
         }
     }
 }
