@@ -20,7 +20,8 @@ namespace WelnoDor
             input =  @"Y:\YandexDisk\VS 2015\SyvaNor Sound Module\SyvaNor Sound Module\wav_files\2\" + fileName ;
             output = @"Y:\YandexDisk\VS 2015\SyvaNor Sound Module\SyvaNor Sound Module\wav_files\c\" + fileName ;
 
-            source = new List<IWaveProvider>() { new WaveFileReader(input) };
+            var reader = new WaveFileReader(input);
+            source = new List<IWaveProvider>() { reader };
             // Input 0 is copied to outputs 0, 2 and 4, and input 1 to outputs 1, 3 and 5, so a
             // stereo file becomes three identical left/right pairs.
             converter = new MultiplexingWaveProvider(source, 6);
@@ -33,6 +34,7 @@ namespace WelnoDor
             // This reads the multiplexer until the source reader is exhausted and writes the
             // six-channel result in the source's sample rate and bit depth.
             WaveFileWriter.CreateWaveFile(output, converter);
+            reader.Dispose();
         }
     }
 }
