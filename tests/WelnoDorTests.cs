@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Security;
@@ -90,6 +91,55 @@ namespace Tests
         {
             var bytes = Encoding.ASCII.GetBytes(reply);
             return stream.WriteAsync(bytes, 0, bytes.Length);
+        }
+
+        [Fact]
+        public void AppSettingsSavesReadsBackAndReportsAFileItCannotOpen()
+        {
+            var saved = new AppSettings(AppSettings.ConfigFile) { EnableLogging = true, SelectedMaxAudioChannels = 6, Boost = 1.5f, EnableCouples = false, ChannelsMask = 63 };
+            try
+            {
+                Assert.True(saved.SaveToFile());
+                var read = new AppSettings(AppSettings.ConfigFile);
+                Assert.True(read.ReadFromFile());
+                Assert.True(read.EnableLogging);
+                Assert.Equal(6, read.SelectedMaxAudioChannels);
+                Assert.Equal(1.5f, read.Boost);
+                Assert.False(read.EnableCouples);
+                Assert.Equal(63, read.ChannelsMask);
+
+                // A file held by another program is reported and not saved.
+                using (new FileStream(AppSettings.ConfigFile, FileMode.Open, FileAccess.Read, FileShare.None))
+                    Assert.False(saved.SaveToFile());
+            }
+            finally
+            {
+                File.Delete(AppSettings.ConfigFile);
+                Directory.Delete(AppSettings.ConfigFolder);
+            }
+        }
+
+        [Fact]
+        public void AudioHandlerLoadsEveryEffectThatItCan()
+        {
+            var log = new List<string>();
+            AudioHandler.AddToLog_ADH += (line, forced, colorCode) => log.Add(line);
+            PlaybackEngine.AddToLog_NaudioPBE += (line, forced, colorCode) => { };
+            // No ASIO driver is here, so the engine has no device, as on a PC without one.
+            var handler = new AudioHandler(new AppSettings(AppSettings.ConfigFile) { EnableASIOaudio = true, EnableCouples = false });
+            // With couples disabled, the couples file is not looked for.
+            Samples.SamplesFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            handler.MakeCouplesDic();
+
+            // A repeated Id skips that sample alone.
+            string wav = AudioPlaybackEngineTests.WriteWav("effect", new[] { 0.5f });
+            handler.MakeFXs(new List<Sample> { new Sample { Id = "a", File = wav }, new Sample { Id = "a", File = wav }, new Sample { Id = "b", File = wav } });
+            handler.PlayEffect("b", EffectActions.SetGain, 20);
+            handler.PlayEffect("c", EffectActions.SetGain, 20);
+
+            Assert.Equal(2, log.Count);
+            Assert.StartsWith("MakeFXs a: ", log[0]);
+            Assert.Equal("Audio sample c not found", log[1]);
         }
 
         [Fact]
