@@ -48,7 +48,7 @@ namespace AudioPlaybackEngine
             }
             else
             {
-                { sampleProvider.Looped = false; }
+                sampleProvider.Looped = false;
             }
         }
 
