@@ -157,7 +157,7 @@ namespace WelnoDor
             string couplesSource = Samples.SamplesFolder + @"\Couples.txt";
             // With couples disabled no sample gets a partner, and the file is neither copied nor
             // read.
-            if (commonSettings.EnableCouples != true)
+            if (!commonSettings.EnableCouples)
                 return;
             if (!File.Exists(couplesSource))
             {
@@ -221,7 +221,7 @@ namespace WelnoDor
 
                     // Volume is gain1_100 / 100, so the default 50 gives 0.5 and 100 gives 1.0.
                     // Values outside 1..100 are passed on unclamped.
-                    fxDictionary[sample].MixerInput.Volume = (float)gain1_100 / 100.0f;
+                    fxDictionary[sample].MixerInput.Volume = gain1_100 / 100.0f;
 
                     fxDictionary[sample].ResetPosition();
                     fxDictionary[sample].SetReps(repetitions);
@@ -255,14 +255,14 @@ namespace WelnoDor
                 //New SetGain option
                 else if (action == EffectActions.SetGain)
                 {
-                    fxDictionary[sample].MixerInput.Volume = (float)gain1_100 / 100.0f;
+                    fxDictionary[sample].MixerInput.Volume = gain1_100 / 100.0f;
                 }
                 else if (action == EffectActions.Stop)
                 {
                     Player.RemoveMixerInput(fxDictionary[sample].MixerInput);
                 }
             }
-            catch (System.Collections.Generic.KeyNotFoundException)
+            catch (KeyNotFoundException)
             {
                 AddToLog_ADH("Audio sample " + sample + " not found");
             }
