@@ -28,7 +28,7 @@ namespace WelnoDor
 
         #region Properties
         private readonly IWavePlayer outputDevice;
-        private WaveFormat i3eFloatWave;
+        private WaveFormat ieeeFloatWaveFormat;
         private MixingSampleProvider mixer;
         private MeteringSampleProvider preMeter;
         private MeteringSampleProvider postMeter;
@@ -68,7 +68,7 @@ namespace WelnoDor
                    outputDevice = new WasapiOut(pbDevice, AudioClientShareMode.Shared, false, 20);
                 else
                     outputDevice = new WasapiOutA(pbDevice, AudioClientShareMode.Shared, false, 20, userConfig.ChannelsMask);
-                i3eFloatWave = WaveFormat.CreateIeeeFloatWaveFormat(sampleRate, channelsToProcess);
+                ieeeFloatWaveFormat = WaveFormat.CreateIeeeFloatWaveFormat(sampleRate, channelsToProcess);
                 makeSoundChain();
             }
             catch (Exception e)
@@ -108,10 +108,10 @@ namespace WelnoDor
             try
             {
                 outputDevice = new AsioOut();
-                i3eFloatWave = WaveFormat.CreateIeeeFloatWaveFormat(sampleRate, channelsToProcess);
+                ieeeFloatWaveFormat = WaveFormat.CreateIeeeFloatWaveFormat(sampleRate, channelsToProcess);
                 makeSoundChain();
             }
-            catch (ArgumentException asioE)
+            catch (ArgumentException)
             { //will be provoked by NUGet ASIO only in case of driver missing
                 // This branch only logs. outputDevice and the sound chain stay unset, so the later
                 // methods that use mixer must not be called.
@@ -124,14 +124,14 @@ namespace WelnoDor
                 if (e.Message == "Exception from HRESULT: 0x8889000E")
                 {
                     AddToLog_NaudioPBE("NaudioPlaybackEngine ASIO: could not initialize playback device. Please check if exclusive control by applications is allowed at Windows Sound->Playback devices->Your Device->Propeties->Advanced tab." + notification, false);
-                };
+                }
             }
         }
         #endregion
 
         private void makeSoundChain()
         {
-            mixer = new MixingSampleProvider(i3eFloatWave);
+            mixer = new MixingSampleProvider(ieeeFloatWaveFormat);
             // ReadFully makes the mixer return silence when it has no inputs, so the output device
             // keeps playing instead of ending the stream once the last effect is removed.
             mixer.ReadFully = true;
@@ -142,7 +142,7 @@ namespace WelnoDor
             preMeter = new MeteringSampleProvider(mixer);            
             // Notifications come every SampleRate/100 frames, which is every 10 ms. At 48000 Hz
             // that is 480 frames.
-            preMeter.SamplesPerNotification = i3eFloatWave.SampleRate / 100; //100,50,25,20,10
+            preMeter.SamplesPerNotification = ieeeFloatWaveFormat.SampleRate / 100; //100,50,25,20,10
             preMeter.StreamVolume += PreMeter_StreamVolume;
 
             limiter = new VolumeSampleProvider(preMeter);
