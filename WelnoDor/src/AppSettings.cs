@@ -219,7 +219,7 @@ namespace WelnoDor
                         }
                         catch (Exception) { }
 
-                        var _selectedAudioDeviceId = from c in xml.Root.Descendants("Selected_Audio_Device") where c.Attribute("Value") != null let res = Convert.ToString(c.Attribute("Value").Value) select res;
+                        var _selectedAudioDeviceId = from c in xml.Root.Descendants("Selected_Audio_Device") where c.Attribute("Value") != null let res = c.Attribute("Value").Value select res;
                         try
                         {
                             SelectedAudioDeviceId = _selectedAudioDeviceId.Single();
@@ -227,10 +227,10 @@ namespace WelnoDor
                         catch (Exception) { }
 
                         // The parse runs as Int16 and is then widened to int.
-                        var _selectedMaxChannes = from c in xml.Root.Descendants("Selected_Max_Audio_Channels") where c.Attribute("Number") != null let res = Convert.ToInt16(c.Attribute("Number").Value) select res;
+                        var _selectedMaxChannels = from c in xml.Root.Descendants("Selected_Max_Audio_Channels") where c.Attribute("Number") != null let res = Convert.ToInt16(c.Attribute("Number").Value) select res;
                         try
                         {
-                            SelectedMaxAudioChannels = _selectedMaxChannes.Single();
+                            SelectedMaxAudioChannels = _selectedMaxChannels.Single();
                             // The channel count is capped at 6. For example, a stored 8 loads as
                             // 6. Values of 6 or less, including 0 or negative numbers, pass
                             // through unchanged.
