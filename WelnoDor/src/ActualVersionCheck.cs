@@ -19,7 +19,7 @@ namespace WelnoDor
                 SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 dynamic response = JsonConvert.DeserializeObject(
                     await client.GetStringAsync(@"https://" + serverName));
-                return Convert.ToString(response[app].ToString());
+                return response[app].ToString();
             }
             catch (Exception)
             {
@@ -27,7 +27,7 @@ namespace WelnoDor
                 {
                     dynamic response = JsonConvert.DeserializeObject(
                         await client.GetStringAsync(@"https://" + serverName));
-                    return Convert.ToString(response[app].ToString());
+                    return response[app].ToString();
                 }
                 catch (Exception)
                 {
