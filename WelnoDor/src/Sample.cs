@@ -26,7 +26,7 @@ namespace WelnoDor
         /// </summary>
         public override string ToString()
         {            
-            return string.Format(Description + " | File name is " + Id + ".wav");
+            return Description + " | File name is " + Id + ".wav";
         }
     }
 
