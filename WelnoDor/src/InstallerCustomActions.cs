@@ -53,7 +53,7 @@ namespace WelnoDor
             try {
                 File.Copy(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\" + AssemblyTitle + ".lnk", shortcutPath, true);
             }
-            catch (Exception ex) {
+            catch (Exception) {
                 MessageBox.Show("The autostart feature couldn't be added to SyvaNor for Aviators during the installation. \n\n Please try to start the SyvaNor Sound Module manually for the first time", AssemblyTitle, MessageBoxButton.OK, MessageBoxImage.Information);
             }
         }
